@@ -55,7 +55,7 @@ public class ComputeShaderTest : MonoBehaviour
         {
             for (int j = 0; j < circlesColumns; ++j)
             {
-                circles[i * circlesColumns + j] = RandomizedCircle((1 + i) * dx, (1 + j) * dy);
+                circles[i * circlesColumns + j] = RandomizedCircle((1 + j) * dx, (1 + i) * dy);
             }
         }
     }
