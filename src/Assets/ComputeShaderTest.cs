@@ -65,7 +65,7 @@ public class ComputeShaderTest : MonoBehaviour
         float radius = Random.Range(50, 60);
         int posX = Random.Range(-2, 2);
         int posY = Random.Range(-2, 2);
-        float thickness = UnityEngine.Random.Range(3, 4);
+        float thickness = Random.Range(3, 4);
         return new Circle
         {
             center = new Vector2Int(x + posX, y + posY),
@@ -76,9 +76,7 @@ public class ComputeShaderTest : MonoBehaviour
 
     Agent RandomAgentInCircle(Circle circle)
     {
-        var circleCenter = circle.center;
-        var radius = circle.radius;
-        Vector2 position = circleCenter + Random.insideUnitCircle * radius * 0.8f;
+        Vector2 position = circle.center + Random.insideUnitCircle * circle.radius * 0.8f;
         float angle = Random.Range(-Mathf.PI, Mathf.PI);
         return new Agent
         {
@@ -91,9 +89,9 @@ public class ComputeShaderTest : MonoBehaviour
 
     Agent RandomAgent()
     {
-        int x = UnityEngine.Random.Range(0, width-1);
-        int y = UnityEngine.Random.Range(0, height-1);
-        float angle = UnityEngine.Random.Range(-Mathf.PI, Mathf.PI);
+        int x = Random.Range(0, width-1);
+        int y = Random.Range(0, height-1);
+        float angle = Random.Range(-Mathf.PI, Mathf.PI);
         return new Agent
         {
             position = new Vector2(x, y),
