@@ -126,7 +126,6 @@ public class GameObject : Object
     internal bool active = true, kept, doomed;
 
     public GameObject() { all.Add(this); }
-    public GameObject gameObject => this;
     public T GetComponent<T>() where T : Component => components.Find(c => c is T) as T;
     public void SetActive(bool value) { active = value; }
 

@@ -68,7 +68,7 @@ public class SettingsManager : MonoBehaviour
     public void RestartGame()
     {
         Image im = blackRectangle.GetComponent<Image>();
-        blackRectangle.gameObject.SetActive(true);
+        blackRectangle.SetActive(true);
         im.DOColor(Color.black, 1f).SetEase(Ease.InOutSine).OnComplete(() => 
         {
             SceneManager.LoadScene(SceneManager.GetActiveScene().name);
@@ -96,7 +96,7 @@ public class SettingsManager : MonoBehaviour
         settingsPanel.GetComponent<RectTransform>().DOMoveX(-190, 0);
         Image im = blackRectangle.GetComponent<Image>();
         im.color = Color.black;
-        blackRectangle.gameObject.SetActive(true);
+        blackRectangle.SetActive(true);
         im.DOColor(new Color(0, 0, 0, 0), startGameTime).SetEase(Ease.InOutSine).OnComplete(()=>
         {
             blackRectangle.SetActive(false);
