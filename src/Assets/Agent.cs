@@ -9,6 +9,6 @@ public struct Agent
 
     public static int GetSize()
     {
-        return sizeof(float) * 2 + sizeof(float) + sizeof(float) * 2 + sizeof(int);
+        return sizeof(float) * 2 + sizeof(float) + sizeof(int) * 2 + sizeof(int);
     }
 }
