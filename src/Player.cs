@@ -25,7 +25,8 @@ public static class Player
     public static string Status()
     {
         var game = settings.game;
-        return FormattableString.Invariant($"time {Time.time:0.00} playing {game.playing} panel {settings.settingsPanel.GetComponent<RectTransform>().position.x:0.#} black {settings.blackRectangle.GetComponent<Image>().color.a:0.##} move {game.moveSpeed} turn {game.turnSpeed} diffuse {game.diffuseRate} decay {game.decaySpeed.y},{game.decaySpeed.z} volume {AudioManager.THIS.GetComponent<AudioSource>().volume} circles {game.circlesRows}x{game.circlesColumns} food {game.computeShader.dispatches.Count(d => d.kernel == game.computeShader.FindKernel("DrawPixel"))}");
+        int drawPixel = game.computeShader.FindKernel("DrawPixel");
+        return FormattableString.Invariant($"time {Time.time:0.00} playing {game.playing} panel {settings.settingsPanel.GetComponent<RectTransform>().position.x:0.#} black {settings.blackRectangle.GetComponent<Image>().color.a:0.##} move {game.moveSpeed} turn {game.turnSpeed} diffuse {game.diffuseRate} decay {game.decaySpeed.y},{game.decaySpeed.z} volume {AudioManager.THIS.GetComponent<AudioSource>().volume} circles {game.circlesRows}x{game.circlesColumns} food {game.computeShader.dispatches.Count(d => d.kernel == drawPixel)}");
     }
 
     public static void Load()
